@@ -1,0 +1,7 @@
+/// <summary>
+/// Shared module name constant used when reporting errors.
+/// </summary>
+internal struct Defines
+{
+  public const string ModuleName = @"RR";
+}
