@@ -6,6 +6,10 @@ using Dus = Ixvera.Proglibs.Dus;
 
 namespace Ixvera.RR.Client
 {
+    using BitmapInfo = Ixvera.RR.ThriftInterface.Generated.BitmapInfo;
+    using FileInfo = Ixvera.RR.ThriftInterface.Generated.FileInfo;
+    using openMode = Ixvera.RR.ThriftInterface.Generated.openMode;
+
     /// <summary>
     /// Server-side stub for one BAMI client: registration runs on the listener active object, and
     /// the internal bitmap calls are forwarded to the single session created there.
@@ -117,8 +121,8 @@ namespace Ixvera.RR.Client
         /// <param name="openMode">The opening mode needed (read or write)</param>
         internal FileInfo OpenBitmap(int bitmapId, string ripUnitId, openMode openMode)
         {
-            // Depends on an implicit conversion from the BAMI open mode to the BMMI one.
-            Ixvera.IFace.Bmmi.OpenMode om = openMode;
+            // The wire open mode is cast to the BMMI one by value.
+            Ixvera.IFace.Bmmi.OpenMode om = (Ixvera.IFace.Bmmi.OpenMode)openMode;
             Ixvera.IFace.Bmmi.FileInfo res = _mIpcServerSessionStubBami.OpenRemoteBitmap(bitmapId, ripUnitId, om);
             return new FileInfo
             {

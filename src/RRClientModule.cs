@@ -13,6 +13,7 @@ using Ixvera.IFace.Rsi;
 using Ixvera.IFace.Swup;
 using Ixvera.IFace.Systemconfig;
 using Ixvera.Proglibs.AO;
+using Ixvera.RR.ThriftInterface.Generated;
 
 namespace Ixvera.RR.Client {
 	internal class RRClientStateVariable {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixvera.RR.ThriftInterface.Generated;
 using Ixvera.IFace.Cosi;
 using Ixvera.IFace.Pri2;
@@ -25,7 +27,7 @@ namespace Ixvera.RR.Client
     /// and scheduled on the active object. The scheduled work then runs one item at a time, apart
     /// from the Thrift threads and the retry timer thread.
     /// </summary>
-    public class Receiver : Ixvera.RR.ThriftInterface.Generated.ClientService.Iface
+    public class Receiver : Ixvera.RR.ThriftInterface.Generated.ClientService.IAsync
     {
         public delegate void MasterInConnectReporter();
 
@@ -72,12 +74,12 @@ namespace Ixvera.RR.Client
             _mResetHansiPlast = hansiplast;
         }
 
-        public void Ping(int seq)
+        public async Task Ping(int seq, CancellationToken cancellationToken = default)
         {
 
         }
         
-        public void EnterPri2Connect(int seq)
+        public async Task EnterPri2Connect(int seq, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}]");
             
@@ -114,7 +116,7 @@ namespace Ixvera.RR.Client
         }
         
         
-    public void SynchronizeSecuritySettings(int seq, SecuritySettings settings)
+    public async Task SynchronizeSecuritySettings(int seq, SecuritySettings settings, CancellationToken cancellationToken = default)
     {
         Dus.Trace2($"thrift:[{seq:0000}]");
         
@@ -203,7 +205,7 @@ namespace Ixvera.RR.Client
             mSecureWipeHandler = secureWipeHandler;
         }
 
-        public void Shutdown(int seq, string shutdownMode)
+        public async Task Shutdown(int seq, string shutdownMode, CancellationToken cancellationToken = default)
         {
             //Don't place shutdown offline in watchdog, because restart as result of WD connect fail is expected
             //and reason should be recorded.
@@ -276,7 +278,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void SetBlackpointCompensation(int seq, string sessionId, BPCType bpc)
+        public async Task SetBlackpointCompensation(int seq, string sessionId, BPCType bpc, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId} bpcType:{bpc}");
 
@@ -307,7 +309,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void AbortCurrentProcessing(int seq, string sessionId)
+        public async Task AbortCurrentProcessing(int seq, string sessionId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId}");
 
@@ -319,7 +321,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void TbsiReleaseBitmap(int seq, string sessionId, int frameId, int bitmapId, string ripUnitId)
+        public async Task TbsiReleaseBitmap(int seq, string sessionId, int frameId, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId} frameId:{frameId} bitmapId:{bitmapId} ripunitId:{ripUnitId}");
             
@@ -335,7 +337,7 @@ namespace Ixvera.RR.Client
         /// Unlike most handlers, this converts the message on the Thrift thread, so an unsupported
         /// format fails before anything is scheduled.
         /// </summary>
-        public void SetConfigInfo(int seq, string sessionId, Ixvera.RR.ThriftInterface.Generated.ConfigInfo configInfo)
+        public async Task SetConfigInfo(int seq, string sessionId, Ixvera.RR.ThriftInterface.Generated.ConfigInfo configInfo, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId}");
             var tbsiConfigInfo = new ConfigInfo();
@@ -371,7 +373,7 @@ namespace Ixvera.RR.Client
         /// Copies the global render parameters into the Dripi types on the calling thread. Only the
         /// forwarding call is scheduled.
         /// </summary>
-        public void Initialize(int seq, Ixvera.RR.ThriftInterface.Generated.GlobalParams gp, string sessionId)
+        public async Task Initialize(int seq, Ixvera.RR.ThriftInterface.Generated.GlobalParams gp, string sessionId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId}");
             
@@ -487,7 +489,7 @@ namespace Ixvera.RR.Client
         /// The job parameters are mapped field by field. Any enum value missing from a switch here
         /// triggers Fatal.
         /// </summary>
-        public void CreateJob(int seq, int jobId,Ixvera.RR.ThriftInterface.Generated.JobParams job, string sessionId)
+        public async Task CreateJob(int seq, int jobId,Ixvera.RR.ThriftInterface.Generated.JobParams job, string sessionId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId} jobId:{jobId}");
             
@@ -575,8 +577,8 @@ namespace Ixvera.RR.Client
         /// single scheduled call. Optional Thrift fields are copied only when their __isset flag is
         /// true, so unset fields keep the default of the Dripi type.
         /// </summary>
-        public void CreateBitmapSurface(int seq, int surfaceId, Ixvera.RR.ThriftInterface.Generated.FrameParams frame, List<PlacedObject> objects,
-            string sessionId)
+        public async Task CreateBitmapSurface(int seq, int surfaceId, Ixvera.RR.ThriftInterface.Generated.FrameParams frame, List<PlacedObject> objects,
+            string sessionId, CancellationToken cancellationToken = default)
         {
             
             Dus.Trace2($"thrift:[{seq:0000}] surfaceId:{surfaceId} sessionId:{sessionId}");
@@ -1241,7 +1243,7 @@ namespace Ixvera.RR.Client
             });
         }
         
-        public void CloseJob(int seq, string sessionId)
+        public async Task CloseJob(int seq, string sessionId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId}");
             
@@ -1253,7 +1255,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void DripiReleaseBitmap(int seq, string sessionId, int surfaceId, int bitmapId, string ripUnitId)
+        public async Task DripiReleaseBitmap(int seq, string sessionId, int surfaceId, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId} surfaceId:{surfaceId} bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1265,7 +1267,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void AbortJob(int seq, string sessionId, int jobId)
+        public async Task AbortJob(int seq, string sessionId, int jobId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] sessionId:{sessionId} jobId:{jobId}");
             
@@ -1277,7 +1279,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void ClearBitmapPersistency(int seq, int bitmapId, string ripUnitId)
+        public async Task ClearBitmapPersistency(int seq, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1289,7 +1291,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void ClearBitmapsPersistency(int seq, List<Ixvera.RR.ThriftInterface.Generated.BitmapIdData> ids)
+        public async Task ClearBitmapsPersistency(int seq, List<Ixvera.RR.ThriftInterface.Generated.BitmapIdData> ids, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}]");
             
@@ -1310,7 +1312,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void SetBitmapPersistency(int seq, int bitmapId, string ripUnitId)
+        public async Task SetBitmapPersistency(int seq, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
 
@@ -1326,7 +1328,7 @@ namespace Ixvera.RR.Client
         /// The list is converted the same way as in ClearBitmapsPersistency. The scheduled call
         /// forwards it to ClearBitmapsPersistency on the Bami stub.
         /// </summary>
-        public void SetBitmapsPersistency(int seq, List<Ixvera.RR.ThriftInterface.Generated.BitmapIdData> ids)
+        public async Task SetBitmapsPersistency(int seq, List<Ixvera.RR.ThriftInterface.Generated.BitmapIdData> ids, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}]");
             
@@ -1346,7 +1348,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public Ixvera.RR.ThriftInterface.Generated.BitmapInfo AttachBitmap(int seq, int bitmapId, string ripUnitId)
+        public async Task<Ixvera.RR.ThriftInterface.Generated.BitmapInfo> AttachBitmap(int seq, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1363,7 +1365,7 @@ namespace Ixvera.RR.Client
             }).Result;
         }
 
-        public Ixvera.RR.ThriftInterface.Generated.FileInfo OpenBitmap(int seq, int bitmapId, string ripUnitId, Ixvera.RR.ThriftInterface.Generated.openMode openMode)
+        public async Task<Ixvera.RR.ThriftInterface.Generated.FileInfo> OpenBitmap(int seq, int bitmapId, string ripUnitId, Ixvera.RR.ThriftInterface.Generated.openMode openMode, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1379,7 +1381,7 @@ namespace Ixvera.RR.Client
             }).Result;
         }
 
-        public void CloseBitmap(int seq, int bitmapId, string ripUnitId)
+        public async Task CloseBitmap(int seq, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1393,7 +1395,7 @@ namespace Ixvera.RR.Client
             });
         }
 
-        public void ReleaseBitmap(int seq, int bitmapId, string ripUnitId)
+        public async Task ReleaseBitmap(int seq, int bitmapId, string ripUnitId, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}] bitmapId:{bitmapId} ripUnitId:{ripUnitId}");
             
@@ -1407,7 +1409,7 @@ namespace Ixvera.RR.Client
             });
         }
         
-        public void SetEShredConfiguration(int seq, bool enabled, int nbOfPass)
+        public async Task SetEShredConfiguration(int seq, bool enabled, int nbOfPass, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}]");
 
@@ -1426,7 +1428,7 @@ namespace Ixvera.RR.Client
         /// The handler must be set through SetSecureWipeHandler before this command arrives,
         /// otherwise the assert fails on the active object.
         /// </summary>
-        public void InitiateSecureWipe(int seq)
+        public async Task InitiateSecureWipe(int seq, CancellationToken cancellationToken = default)
         {
             Dus.Trace2($"thrift:[{seq:0000}]");
             

@@ -1,4 +1,5 @@
 using Ixvera.IFace.Cosi;
+using Ixvera.RR.ThriftInterface.Generated;
 using Ixvera.Proglibs.AO;
 using Ixvera.Proglibs.Dus;
 

@@ -1,9 +1,11 @@
 using System;
 using System.IO;	
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
 using Ixvera.IFace.Cosi;
+using Ixvera.RR.ThriftInterface.Generated;
 using Ixvera.Proglibs.Dus;
 
 namespace Ixvera.RR.Client {

@@ -4,6 +4,7 @@ using System.Threading;
 using Ixvera.Proglibs.AO;
 using Ixvera.IFace.Bami;
 using Ixvera.IFace.Cosi;
+using Ixvera.RR.ThriftInterface.Generated;
 using tcp = Thrift.Transport;
 using tProto = Thrift.Protocol;
 using tServer = Thrift.Server;
@@ -11,6 +12,9 @@ using DUS = Ixvera.Proglibs.Dus.Dus;
 
 namespace Ixvera.RR.Client
 {   
+    using BitmapIdData = Ixvera.RR.ThriftInterface.Generated.BitmapIdData;
+    using ResourceUpdate = Ixvera.RR.ThriftInterface.Generated.ResourceUpdate;
+
     public partial class Sender
     {
         private tcp.TTransport _mTTransport;
@@ -90,10 +94,10 @@ namespace Ixvera.RR.Client
             {
                 try
                 {
-                    _mTTransport = new tcp.TSocket(_mSettings.ServerIP, _mSettings.ServerPort);
+                    _mTTransport = new tcp.Client.TSocketTransport(_mSettings.ServerIP, _mSettings.ServerPort, false, new Thrift.TConfiguration());
                     _mTProtocol = new tProto.TBinaryProtocol(_mTTransport);
                     serverSession = new ServerService.Client(_mTProtocol);
-                    _mTTransport.Open();
+                    _mTTransport.OpenAsync(CancellationToken.None).GetAwaiter().GetResult();
                     connectionEstablished = true;
                 }
                 catch (System.Net.Sockets.SocketException se)
@@ -142,7 +146,7 @@ namespace Ixvera.RR.Client
 
                 try
                 {
-                    serverSession.Ping(666);
+                    serverSession.Ping(666).GetAwaiter().GetResult();
                 }
                 catch (Exception e)
                 {
@@ -159,12 +163,12 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.SetupRRNetworkConnection(seq, _mServerSessionId, _mSettings.LocalCmdIP, version);
+                serverSession.SetupRRNetworkConnection(seq, _mServerSessionId, _mSettings.LocalCmdIP, version).GetAwaiter().GetResult();
             }, "HandshakeWithRRServer");
         }
         /// <summary>
-        /// SetSecuritySettingsConsumer must have been called before this. The public key is copied
-        /// into the list now, when the request is built, not when the call runs.
+        /// SetSecuritySettingsConsumer must have been called before this. The public key is taken
+        /// now, when the request is built, not when the call runs.
         /// </summary>
         public void RequestSecuritySettingsFromMaster()
         {
@@ -174,13 +178,13 @@ namespace Ixvera.RR.Client
                 BmmRipUnitId = _mServerSessionId,
                 DataPathAddress = _mSettings.LocalDataIP,
                 Ip = _mSettings.LocalCmdIP,
-                PublicKey = new List<byte>(mSecuritySettingsConsumer.ClientPublicKey)
+                PublicKey = mSecuritySettingsConsumer.ClientPublicKey
             };
 
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.RequestSecuritySettings(seq, info);
+                serverSession.RequestSecuritySettings(seq, info).GetAwaiter().GetResult();
             }, "RequestSecuritySettingsFromMaster");
         }
 
@@ -200,13 +204,13 @@ namespace Ixvera.RR.Client
                 BmmRipUnitId = ripUnitId,
                 DataPathAddress = _mSettings.LocalDataIP,
                 Ip = _mSettings.LocalCmdIP,
-                PublicKey = new List<byte>(mSecuritySettingsConsumer.ClientPublicKey)
+                PublicKey = mSecuritySettingsConsumer.ClientPublicKey
             };
 
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.Pri2ConnectCompleted(seq, info);
+                serverSession.Pri2ConnectCompleted(seq, info).GetAwaiter().GetResult();
             }, "Pri2ConnectCompleted");
         }
 
@@ -216,7 +220,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.EnterPri2ConnectFailed(seq, _mServerSessionId, reason);
+                serverSession.EnterPri2ConnectFailed(seq, _mServerSessionId, reason).GetAwaiter().GetResult();
             }, "EnterPri2ConnectFailed");
         }
 
@@ -228,7 +232,7 @@ namespace Ixvera.RR.Client
                 // Start after a successful call, so the timer is re-armed afterwards.
                 _mWatchdog.End();
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.Pri2StopCompleted(seq, _mServerSessionId);
+                serverSession.Pri2StopCompleted(seq, _mServerSessionId).GetAwaiter().GetResult();
             }, "Pri2StopCompleted");
         }
 
@@ -302,7 +306,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.NotifyResourceUpdates(seq, ripUnitId, updateList);
+                serverSession.NotifyResourceUpdates(seq, ripUnitId, updateList).GetAwaiter().GetResult();
             }, "NotifyResourceUpdates");
 
         }
@@ -312,7 +316,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapCompleted(seq, frameId, bitmapId, ripUnitId, blackOnly, sessionId);
+                serverSession.BitmapCompleted(seq, frameId, bitmapId, ripUnitId, blackOnly, sessionId).GetAwaiter().GetResult();
             }, "BitmapCompleted");
         }
 
@@ -321,7 +325,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.TBRegisterBitmapClient(seq, _mServerSessionId, sessionId, clientName);
+                serverSession.TBRegisterBitmapClient(seq, _mServerSessionId, sessionId, clientName).GetAwaiter().GetResult();
             }, "TBRegisterBitmapClient");
         }
 
@@ -330,7 +334,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.TBRegisterConfigClient(seq, _mServerSessionId, sessionId, clientName);
+                serverSession.TBRegisterConfigClient(seq, _mServerSessionId, sessionId, clientName).GetAwaiter().GetResult();
             }, "TBRegisterConfigClient");
         }
 
@@ -339,7 +343,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BlackpointCompensationSet(seq, sessionId);
+                serverSession.BlackpointCompensationSet(seq, sessionId).GetAwaiter().GetResult();
             }, "BlackpointCompensationSet");
         }
 
@@ -348,7 +352,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.CurrentProcessingAborted(seq, sessionId);
+                serverSession.CurrentProcessingAborted(seq, sessionId).GetAwaiter().GetResult();
             }, "CurrentProcessingAborted");
         }
 
@@ -357,7 +361,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.TbmStarted(seq, sessionId);
+                serverSession.TbmStarted(seq, sessionId).GetAwaiter().GetResult();
             }, "TbmStarted");
         }
 
@@ -366,7 +370,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.TbmStopped(seq, sessionId);
+                serverSession.TbmStopped(seq, sessionId).GetAwaiter().GetResult();
             }, "TbmStopped");
         }
 
@@ -375,7 +379,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.GetConfigInfo(seq, sessionId);
+                serverSession.GetConfigInfo(seq, sessionId).GetAwaiter().GetResult();
             }, "GetConfigInfo");
         }
 
@@ -384,7 +388,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.DRIPIRegisterClient(seq, _mServerSessionId, sessionId);
+                serverSession.DRIPIRegisterClient(seq, _mServerSessionId, sessionId).GetAwaiter().GetResult();
             }, "DRIPIRegisterClient");
         }
 
@@ -404,7 +408,7 @@ namespace Ixvera.RR.Client
                         break;
                 }
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapSurfaceCompleted(seq, ipAddress, bitmapId, jobId, surfaceId, ct, sessionId);
+                serverSession.BitmapSurfaceCompleted(seq, ipAddress, bitmapId, jobId, surfaceId, ct, sessionId).GetAwaiter().GetResult();
             }, "BitmapSurfaceCompleted");
         }
         public void JobCompleted(int jobId, string sessionId)
@@ -412,7 +416,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.JobCompleted(seq, jobId, sessionId);
+                serverSession.JobCompleted(seq, jobId, sessionId).GetAwaiter().GetResult();
             }, "JobCompleted");
         }
 
@@ -421,7 +425,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.JobAborted(seq, jobId, errorMessage, sessionId);
+                serverSession.JobAborted(seq, jobId, errorMessage, sessionId).GetAwaiter().GetResult();
             }, "JobAborted");
         }
 
@@ -430,7 +434,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.JobStarted(seq, jobId, sessionId);
+                serverSession.JobStarted(seq, jobId, sessionId).GetAwaiter().GetResult();
             }, "JobStarted");
         }
 
@@ -439,7 +443,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BAMIRegisterClient(seq, ripUnitId, _mServerSessionId);
+                serverSession.BAMIRegisterClient(seq, ripUnitId, _mServerSessionId).GetAwaiter().GetResult();
             }, "BAMIRegisterClient");
         }
 
@@ -448,7 +452,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapCreated(seq, _mServerSessionId, bitmapId, ripUnitId);
+                serverSession.BitmapCreated(seq, _mServerSessionId, bitmapId, ripUnitId).GetAwaiter().GetResult();
             }, "BitmapCreated");
         }
 
@@ -470,7 +474,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapsDeleted(seq, _mServerSessionId, idList);
+                serverSession.BitmapsDeleted(seq, _mServerSessionId, idList).GetAwaiter().GetResult();
             }, "BitmapsDeleted");
 
 
@@ -481,7 +485,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapDeleted(seq, _mServerSessionId, bitmapId, ripUnitId);
+                serverSession.BitmapDeleted(seq, _mServerSessionId, bitmapId, ripUnitId).GetAwaiter().GetResult();
             }, "BitmapDeleted");
         }
 
@@ -503,7 +507,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.BitmapsRecovered(seq, _mServerSessionId, idList, allBitmapsRecovered);
+                serverSession.BitmapsRecovered(seq, _mServerSessionId, idList, allBitmapsRecovered).GetAwaiter().GetResult();
             }, "BitmapsRecovered");
 
 
@@ -514,7 +518,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.RSIRegisterClient(seq, _mServerSessionId);
+                serverSession.RSIRegisterClient(seq, _mServerSessionId).GetAwaiter().GetResult();
             }, "RSIRegisterClient");
         }
 
@@ -523,7 +527,7 @@ namespace Ixvera.RR.Client
             InvokeRemote((int seq) =>
             {
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
-                serverSession.SecureWipeDone(seq, _mServerSessionId, result);
+                serverSession.SecureWipeDone(seq, _mServerSessionId, result).GetAwaiter().GetResult();
             }, "SecureWipeDone");
         }
     }
