@@ -960,9 +960,7 @@ namespace Ixvera.RR.Client
                             overPrintParams.BlackTextOverprint = Dripi.BlackOverPrintValues.AUTO;
                             break;
                         default:
-                            // This message refers to the overrule setting even though the switch
-                            // is on black text overprint.
-                            Dus.Fatal("Unknown Overrule embedded setting");
+                            Dus.Fatal("Unknown Black text overprint value");
                             break;
                     }
                     overPrintParams.OverprintSimulation = ob.PdfPage.ColorParams.Overprint.OverprintSimulation;
@@ -1326,7 +1324,7 @@ namespace Ixvera.RR.Client
         
         /// <summary>
         /// The list is converted the same way as in ClearBitmapsPersistency. The scheduled call
-        /// forwards it to ClearBitmapsPersistency on the Bami stub.
+        /// forwards it to SetBitmapsPersistency on the Bami stub.
         /// </summary>
         public async Task SetBitmapsPersistency(int seq, List<Ixvera.RR.ThriftInterface.Generated.BitmapIdData> ids, CancellationToken cancellationToken = default)
         {
@@ -1344,7 +1342,7 @@ namespace Ixvera.RR.Client
             {
                 Dus.Assert(_mIpcServerStubBami != null, "No IpcServerStubBami subscribed");
 
-                _mIpcServerStubBami.ClearBitmapsPersistency(idList);
+                _mIpcServerStubBami.SetBitmapsPersistency(idList);
             });
         }
 

@@ -228,12 +228,11 @@ namespace Ixvera.RR.Client
         {
             InvokeRemote((int seq) =>
             {
-                // Ends the watchdog before the stop message is sent. InvokeRemote still calls
-                // Start after a successful call, so the timer is re-armed afterwards.
-                _mWatchdog.End();
                 DUS.Assert(serverSession != null, "Cannot call actions in the Server if the connection is closed");
                 serverSession.Pri2StopCompleted(seq, _mServerSessionId).GetAwaiter().GetResult();
             }, "Pri2StopCompleted");
+            // Ends the watchdog after the stop message, and after InvokeRemote has started it again.
+            activeSender.Schedule(() => _mWatchdog.End());
         }
 
         /// <summary>
