@@ -27,6 +27,8 @@ namespace Ixvera.RR.Tests
         public readonly RRClientModule Module = new RRClientModule();
         public readonly LocalClients Clients = new LocalClients();
         public MasterStandIn Master;
+        public readonly int ServerPort = FreePort();
+        public readonly int ClientPort = FreePort();
         private readonly string _mSettingsFile;
         private readonly int _mLogStart;
 
@@ -46,7 +48,7 @@ namespace Ixvera.RR.Tests
             if (rrConfig != null)
             {
                 File.WriteAllText(Path.Combine(dir, "Persist", "RES_CTLRSVC_SETTINGS", "RES_RR_CONFIG"),
-                    $"1054={FreePort()}\n1055={FreePort()}\n" + rrConfig);
+                    $"1054={ServerPort}\n1055={ClientPort}\n" + rrConfig);
             }
             _mSettingsFile = Path.Combine(dir, "standin.settings");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin.settings"), _mSettingsFile);
