@@ -18,6 +18,7 @@ using Ixvera.IFace.Dripi;
 using Ixvera.IFace.Rsi;
 using Ixvera.IFace.Tbsi;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
 namespace Ixvera.StandIns
@@ -74,7 +75,8 @@ namespace Ixvera.StandIns
                 var session = _mSessions[name];
                 var target = session.GetType().GetMethod(method);
                 var values = target.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray();
-                return JsonConvert.SerializeObject(target.Invoke(session, values));
+                var result = target.Invoke(session, values);
+                return target.ReturnType == typeof(void) ? "done" : JsonConvert.SerializeObject(result, new StringEnumConverter());
             }
             catch (Exception e)
             {
@@ -99,7 +101,7 @@ namespace Ixvera.StandIns
 
             private void Got(string method, params object[] args)
             {
-                Console.WriteLine($"{_mName} <- {method} {JsonConvert.SerializeObject(args)}");
+                Console.WriteLine($"{_mName} <- {method} {JsonConvert.SerializeObject(args, new StringEnumConverter())}");
                 _mClients.Received.Enqueue(Tuple.Create(_mName, method, args));
             }
 

@@ -21,6 +21,7 @@ namespace Ixvera.RR.Tests
     {
         private static readonly LogWriter Log = new LogWriter(Console.Out);
 
+        public const string RRConfig = "1059=200\n1056=60000\n";
         public static readonly Phase[] StartPhases = { Phase.Init, Phase.Register, Phase.Connect, Phase.RecoverInternal, Phase.Prepare, Phase.Start };
         public static readonly Phase[] StopPhases = { Phase.InfraStop, Phase.Disconnect, Phase.Terminate };
 
@@ -41,7 +42,7 @@ namespace Ixvera.RR.Tests
         /// The default stand-in settings with the given "key=value" overrides, and an RR config with
         /// free ports (none when rrConfig is null).
         /// </summary>
-        public Harness(string rrConfig = "1059=200\n1056=60000\n", params string[] settings)
+        public Harness(string rrConfig = RRConfig, params string[] settings)
         {
             var dir = Path.Combine(Path.GetTempPath(), "rr-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "Persist", "RES_CTLRSVC_SETTINGS"));
@@ -96,10 +97,13 @@ namespace Ixvera.RR.Tests
             return this;
         }
 
-        public object[] WaitForCall(string name, int timeoutMs = 10000)
+        /// <summary>
+        /// The arguments of the master's index-th call of that name, once it came.
+        /// </summary>
+        public object[] WaitForCall(string name, int timeoutMs = 10000, int index = 0)
         {
             object[] args = null;
-            Assert.True(SpinWait.SpinUntil(() => (args = Master.Calls.Where(c => c.Item1 == name).Select(c => c.Item2).FirstOrDefault()) != null, timeoutMs),
+            Assert.True(SpinWait.SpinUntil(() => (args = Master.Calls.Where(c => c.Item1 == name).Select(c => c.Item2).Skip(index).FirstOrDefault()) != null, timeoutMs),
                 name + " did not reach the master");
             return args;
         }
@@ -118,6 +122,11 @@ namespace Ixvera.RR.Tests
         public bool Logged(string text, int timeoutMs = 10000)
         {
             return SpinWait.SpinUntil(() => Log.Since(_mLogStart).Any(line => line.Contains(text)), timeoutMs);
+        }
+
+        public int CountLogged(string text)
+        {
+            return Log.Since(_mLogStart).Count(line => line.Contains(text));
         }
 
         public void AssertLogged(string text, int timeoutMs = 10000)

@@ -7,6 +7,23 @@ namespace Ixvera.RR.Tests
 {
     public class WatchdogTests
     {
+        /// <summary>
+        /// Pings follow WatchdogTimer ms without another call; once the master is gone the failed
+        /// call is fatal under cui while its link is up, under pci otherwise.
+        /// </summary>
+        [Fact]
+        public void PingAfterIdleAndAFailedCallIsFatal()
+        {
+            using (var h = new Harness("1059=200\n1056=300\n").Start())
+            {
+                h.WaitForCall("Ping");
+                h.Master.Stop();
+                h.AssertLogged("[FATAL] cui: PING failed");
+                h.Set("LinkUp.cui=false");
+                h.AssertLogged("[FATAL] pci: PING failed");
+            }
+        }
+
         [Fact]
         public void NoPingAfterPri2StopCompleted()
         {

@@ -14,6 +14,7 @@ using Ixvera.IFace.Persisti;
 using Ixvera.RR.ThriftInterface.Generated;
 using Ixvera.StandIns;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Thrift;
 using Thrift.Protocol;
@@ -24,7 +25,7 @@ using Thrift.Transport.Server;
 
 namespace Ixvera.RR.Master
 {
-    public class MasterStandIn : ServerService.IAsync
+    public class MasterStandIn : ServerService.IAsync, ITServerEventHandler
     {
         /// <summary>
         /// Every ServerService call that arrived: its name and arguments.
@@ -33,6 +34,7 @@ namespace Ixvera.RR.Master
 
         private readonly int _mClientPort;
         private readonly TServer _mServer;
+        private readonly List<TTransport> _mConnections = new List<TTransport>();
         private readonly object _mClientLock = new object();
         private ClientService.Client _mClient;
         private int _mSeq;
@@ -45,14 +47,35 @@ namespace Ixvera.RR.Master
             _mServer = new TThreadPoolAsyncServer(new ServerService.AsyncProcessor(this),
                 new TServerSocketTransport(config.GetIntAttribute(1054), new TConfiguration()),
                 new TTransportFactory(), new TBinaryProtocol.Factory());
+            _mServer.SetEventHandler(this);
             new Thread(() => _mServer.ServeAsync(CancellationToken.None).GetAwaiter().GetResult()) { IsBackground = true }.Start();
             Console.WriteLine("master: listening on port " + config.GetIntAttribute(1054));
         }
 
+        /// <summary>
+        /// Stops listening and drops the client's connection, as a master that ends does.
+        /// </summary>
         public void Stop()
         {
             _mServer.Stop();
+            lock (_mConnections)
+            {
+                _mConnections.ForEach(connection => connection.Close());
+            }
         }
+
+        public Task<object> CreateContextAsync(TProtocol input, TProtocol output, CancellationToken cancellationToken)
+        {
+            lock (_mConnections)
+            {
+                _mConnections.Add(input.Transport);
+            }
+            return Task.FromResult<object>(null);
+        }
+
+        public Task PreServeAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        public Task DeleteContextAsync(object serverContext, TProtocol input, TProtocol output, CancellationToken cancellationToken) => Task.CompletedTask;
+        public Task ProcessContextAsync(object serverContext, TTransport transport, CancellationToken cancellationToken) => Task.CompletedTask;
 
         /// <summary>
         /// Sends a ClientService command to the client, one at a time, and waits for its end.
@@ -80,14 +103,14 @@ namespace Ixvera.RR.Master
             try
             {
                 var parts = line.Trim().Split(new[] { ' ' }, 2);
-                var method = typeof(ClientService.Client).GetMethod(parts[0]);
+                var method = typeof(ClientService.Client).GetMethod(parts[0]) ?? throw new ArgumentException("unknown command " + parts[0]);
                 var args = parts.Length > 1 ? JArray.Parse(parts[1]) : new JArray();
                 var parameters = method.GetParameters();
                 Task task = null;
                 Send((client, seq) => task = (Task)method.Invoke(client, parameters.Select((p, i) =>
                     i == 0 ? seq : i == parameters.Length - 1 ? CancellationToken.None : args[i - 1].ToObject(p.ParameterType)).ToArray()));
                 return method.ReturnType.IsGenericType
-                    ? "result: " + JsonConvert.SerializeObject(task.GetType().GetProperty("Result").GetValue(task))
+                    ? "result: " + JsonConvert.SerializeObject(task.GetType().GetProperty("Result").GetValue(task), new StringEnumConverter())
                     : "done";
             }
             catch (Exception e)
@@ -98,7 +121,7 @@ namespace Ixvera.RR.Master
 
         private Task Got(string name, params object[] args)
         {
-            Console.WriteLine($"master <- {name} {JsonConvert.SerializeObject(args)}");
+            Console.WriteLine($"master <- {name} {JsonConvert.SerializeObject(args, new StringEnumConverter())}");
             Calls.Enqueue(Tuple.Create(name, args));
             return Task.CompletedTask;
         }
