@@ -1,4 +1,4 @@
-using System.Threading.Tasks;
+using System.Linq;
 using Ixvera.IFace.Tbsi;
 using Ixvera.RR.ThriftInterface.Generated;
 using Xunit;
@@ -7,6 +7,60 @@ namespace Ixvera.RR.Tests
 {
     public class TbsiTests
     {
+        [Fact]
+        public void TbsiCommandsReachTheClientsAndTheirEventsTheMaster()
+        {
+            using (var h = new Harness().Start())
+            {
+                h.Clients.Command("tbsi RegisterConfigClient [\"Config1\"]");
+                h.Clients.Command("tbsi RegisterBitmapClient [\"Engine1\"]");
+                Assert.Equal("127.0.0.1.1", h.WaitForCall("TBRegisterConfigClient")[2]);
+                var bitmapSession = (string)h.WaitForCall("TBRegisterBitmapClient")[2];
+                Assert.Equal("127.0.0.1.2", bitmapSession);
+
+                h.Master.Send((client, seq) => client.SetBlackpointCompensation(seq, bitmapSession, BPCType.Images));
+                h.Master.Send((client, seq) => client.AbortCurrentProcessing(seq, bitmapSession));
+                h.Master.Send((client, seq) => client.TbsiReleaseBitmap(seq, bitmapSession, 1, 7, "RU-1"));
+                Assert.Equal(BlackpointCompensation.Images, h.WaitForClientCall("Engine1", "SetBlackpointCompensation")[0]);
+                h.WaitForClientCall("Engine1", "AbortCurrentProcessing");
+                Assert.Equal(new object[] { 1, 7, "RU-1" }, h.WaitForClientCall("Engine1", "ReleaseBitmap"));
+
+                h.Clients.Command("Engine1 BitmapCompleted [1, 7, \"RU-1\", true]");
+                Assert.Equal(new object[] { 1, 7, "RU-1", true, bitmapSession }, h.WaitForCall("BitmapCompleted").Skip(1));
+                foreach (var evt in new[] { "BlackpointCompensationSet", "CurrentProcessingAborted", "TbmStarted", "TbmStopped" })
+                {
+                    h.Clients.Command("Engine1 " + evt + " []");
+                    Assert.Equal(bitmapSession, h.WaitForCall(evt)[1]);
+                }
+                h.Clients.Command("Config1 GetConfigInfo []");
+                Assert.Equal("127.0.0.1.1", h.WaitForCall("GetConfigInfo")[1]);
+
+                h.Clients.Command("Config1 UnregisterClient []");
+                h.AssertLogged("Removing 127.0.0.1.1 from config server session list.");
+            }
+        }
+
+        [Fact]
+        public void AConfigSessionForABitmapCommandGenerateLoggingAndASecondUnregisterAreFatal()
+        {
+            using (var h = new Harness().Start())
+            {
+                h.Clients.Command("tbsi RegisterConfigClient [\"Config1\"]");
+                h.Clients.Command("tbsi RegisterBitmapClient [\"Engine1\"]");
+                h.Master.Send((client, seq) => client.AbortCurrentProcessing(seq, "127.0.0.1.1"));
+                h.AssertLogged("[FATAL] CORE: Assert failed: Unknown Bitmap serverSession");
+                Assert.Empty(h.Clients.Received);
+
+                h.Clients.Command("Engine1 GenerateLogging []");
+                h.AssertLogged("[FATAL] CORE: Synchronous GenerateLogging call not supported on Client");
+
+                h.Clients.Command("Engine1 UnregisterClient []");
+                h.AssertLogged("Removing 127.0.0.1.2 from bitmap server session list.");
+                h.Clients.Command("Engine1 UnregisterClient []");
+                h.AssertLogged("[FATAL] CORE: Client 127.0.0.1.2 wasn't registered!");
+            }
+        }
+
         /// <summary>
         /// A master's SetConfigInfo crosses the wire through the generated code into the Receiver and
         /// reaches the config client converted; an unsupported bitmap format is fatal.

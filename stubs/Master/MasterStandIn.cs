@@ -91,7 +91,7 @@ namespace Ixvera.RR.Master
         public T Send<T>(Func<ClientService.Client, int, Task<T>> command)
         {
             Task<T> task = null;
-            Send((client, seq) => task = command(client, seq));
+            Send((client, seq) => (Task)(task = command(client, seq)));
             return task.Result;
         }
 
