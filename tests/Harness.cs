@@ -32,6 +32,7 @@ namespace Ixvera.RR.Tests
         public readonly int ClientPort = FreePort();
         private readonly string _mSettingsFile;
         private readonly int _mLogStart;
+        private readonly List<Phase> _mPhasesRun = new List<Phase>();
 
         static Harness()
         {
@@ -83,6 +84,7 @@ namespace Ixvera.RR.Tests
         {
             foreach (var phase in phases)
             {
+                _mPhasesRun.Add(phase);
                 Assert.True(Module.Run(phase, 10000), phase + " was not confirmed");
             }
         }
@@ -134,8 +136,16 @@ namespace Ixvera.RR.Tests
             Assert.True(Logged(text, timeoutMs), "not logged: " + text);
         }
 
+        /// <summary>
+        /// A module that started and was not stopped by its test is stopped, so that its watchdog
+        /// does not go on into the next tests.
+        /// </summary>
         public void Dispose()
         {
+            if (_mPhasesRun.Contains(Phase.Start) && !_mPhasesRun.Contains(Phase.InfraStop))
+            {
+                Run(StopPhases);
+            }
             Master?.Stop();
         }
 

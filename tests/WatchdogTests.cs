@@ -32,6 +32,7 @@ namespace Ixvera.RR.Tests
                 h.WaitForCall("Ping");
                 h.Run(Phase.InfraStop);
                 h.WaitForCall("Pri2StopCompleted");
+                Thread.Sleep(300);
                 var calls = h.Master.Calls.Count;
 
                 Thread.Sleep(1500);

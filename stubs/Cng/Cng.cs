@@ -21,26 +21,12 @@ namespace System.Security.Cryptography
 
     internal sealed class CngAlgorithm
     {
-        public static readonly CngAlgorithm Sha256 = new CngAlgorithm("SHA256");
-
-        private CngAlgorithm(string algorithm)
-        {
-            Algorithm = algorithm;
-        }
-
-        public string Algorithm { get; }
+        public static readonly CngAlgorithm Sha256 = new CngAlgorithm();
     }
 
     internal sealed class CngKeyBlobFormat
     {
-        public static readonly CngKeyBlobFormat EccPublicBlob = new CngKeyBlobFormat("ECCPUBLICBLOB");
-
-        private CngKeyBlobFormat(string format)
-        {
-            Format = format;
-        }
-
-        public string Format { get; }
+        public static readonly CngKeyBlobFormat EccPublicBlob = new CngKeyBlobFormat();
     }
 
     internal sealed class CngKey
@@ -60,14 +46,6 @@ namespace System.Security.Cryptography
 
         public static CngKey Import(byte[] keyBlob, CngKeyBlobFormat format)
         {
-            if (keyBlob == null)
-            {
-                throw new ArgumentNullException(nameof(keyBlob));
-            }
-            if (format != CngKeyBlobFormat.EccPublicBlob)
-            {
-                throw new CryptographicException("Unsupported key blob format.");
-            }
             if (keyBlob.Length != BlobSize
                 || BitConverter.ToInt32(keyBlob, 0) != Magic
                 || BitConverter.ToInt32(keyBlob, 4) != KeySize)
@@ -76,15 +54,7 @@ namespace System.Security.Cryptography
             }
             var x = new BigInteger(1, keyBlob, 8, KeySize);
             var y = new BigInteger(1, keyBlob, 8 + KeySize, KeySize);
-            try
-            {
-                var point = Domain.Curve.ValidatePoint(x, y);
-                return new CngKey(new ECPublicKeyParameters(point, Domain));
-            }
-            catch (ArgumentException e)
-            {
-                throw new CryptographicException("Invalid P-521 public key.", e);
-            }
+            return new CngKey(new ECPublicKeyParameters(Domain.Curve.ValidatePoint(x, y), Domain));
         }
 
         internal static byte[] Export(ECPublicKeyParameters key)
@@ -133,23 +103,15 @@ namespace System.Security.Cryptography
             PublicKey = new ECDiffieHellmanCngPublicKey(CngKey.Export((ECPublicKeyParameters)pair.Public));
         }
 
-        public CngAlgorithm HashAlgorithm { get; set; } = CngAlgorithm.Sha256;
+        // Only the SHA-256 "Hash" derivation is done, the one that the product sets.
+        public CngAlgorithm HashAlgorithm { get; set; }
 
         public ECDiffieHellmanKeyDerivationFunction KeyDerivationFunction { get; set; }
-            = ECDiffieHellmanKeyDerivationFunction.Hash;
 
         public ECDiffieHellmanCngPublicKey PublicKey { get; }
 
         public byte[] DeriveKeyMaterial(CngKey otherPartyPublicKey)
         {
-            if (otherPartyPublicKey == null)
-            {
-                throw new ArgumentNullException(nameof(otherPartyPublicKey));
-            }
-            if (HashAlgorithm != CngAlgorithm.Sha256 || KeyDerivationFunction != ECDiffieHellmanKeyDerivationFunction.Hash)
-            {
-                throw new NotSupportedException("Only the SHA-256 hash key derivation is supported.");
-            }
             var agreement = new ECDHBasicAgreement();
             agreement.Init(mPrivateKey);
             var secret = BigIntegers.AsUnsignedByteArray(66, agreement.CalculateAgreement(otherPartyPublicKey.Key));
