@@ -11,13 +11,15 @@ namespace Ixvera.RR.Client
     {
         /// <summary>
         /// Serves the master's commands to the receiver on ClientPort, with the binary protocol on a
-        /// plain socket as the client side uses, from a thread of its own.
+        /// plain socket as the client side uses, from a thread of its own. The port listens before
+        /// this returns, so the master can connect back as soon as the handshake reaches it.
         /// </summary>
         private void StartListenerThread(Receiver receiver)
         {
+            var serverTransport = new tcp.Server.TServerSocketTransport(_mSettings.ClientPort, new Thrift.TConfiguration());
+            serverTransport.Listen();
             _mThriftListener = new tServer.TThreadPoolAsyncServer(new ClientService.AsyncProcessor(receiver),
-                new tcp.Server.TServerSocketTransport(_mSettings.ClientPort, new Thrift.TConfiguration()),
-                new tcp.TTransportFactory(), new tProto.TBinaryProtocol.Factory());
+                serverTransport, new tcp.TTransportFactory(), new tProto.TBinaryProtocol.Factory());
             var listenerThread = new Thread(() => _mThriftListener.ServeAsync(CancellationToken.None).GetAwaiter().GetResult());
             listenerThread.IsBackground = true;
             listenerThread.Start();
