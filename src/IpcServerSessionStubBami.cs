@@ -259,7 +259,7 @@ namespace Ixvera.RR.Client
 
         /// <summary>
         /// The client is cleared on the listener queue. Actions still waiting on the sender queue
-        /// that read the client afterwards will find null.
+        /// that read the client afterwards find null and are dropped.
         /// </summary>
         public void UnregisterClient()
         {
@@ -334,7 +334,7 @@ namespace Ixvera.RR.Client
                                                                                                global.DlLimits.MaxMem +
                                                                                                ", MaxDisk = " +
                                                                                                global.DlLimits.MaxDisk);
-                                                                                           client.Initialize(global);
+                                                                                           client?.Initialize(global);
                                                                                        });
         }
 
@@ -346,7 +346,7 @@ namespace Ixvera.RR.Client
         {
             RunScheduled(activeSender, "CreateJob", () =>
                                                         {
-                                                            client.CreateJob(jobId, job);
+                                                            client?.CreateJob(jobId, job);
                                                         });
         }
 
@@ -356,7 +356,7 @@ namespace Ixvera.RR.Client
             RunScheduled(activeSender, "CreateBitmapSurface", () =>
                                                                   {
 
-                                                                      client.CreateBitmapSurface(surfaceId, frame, objects);
+                                                                      client?.CreateBitmapSurface(surfaceId, frame, objects);
                                                                   });
         }
 
@@ -365,7 +365,7 @@ namespace Ixvera.RR.Client
 
             RunScheduled(activeSender, "CloseJob", () =>
                                                        {
-                                                           client.CloseJob();
+                                                           client?.CloseJob();
                                                        });
         }
 
@@ -378,7 +378,7 @@ namespace Ixvera.RR.Client
             RunScheduled(activeSender, "DripiReleaseBitmap", () =>
 
                                                                {
-                                                                   client.ReleaseBitmap(surfaceId, bitmapId, ripUnitId);
+                                                                   client?.ReleaseBitmap(surfaceId, bitmapId, ripUnitId);
                                                                });
 
         }
@@ -387,7 +387,7 @@ namespace Ixvera.RR.Client
         {
             RunScheduled(activeSender, "AbortJob", () =>
             {
-                client.AbortJob(jobId);
+                client?.AbortJob(jobId);
             });
 
         }
@@ -430,7 +430,7 @@ namespace Ixvera.RR.Client
 
 		/// <summary>
 		/// The client is cleared on the listener thread. A SetEShredConfiguration already queued on
-		/// the sender can then find the client null.
+		/// the sender can then find the client null, and is dropped.
 		/// </summary>
 		public void UnregisterClient()
 		{
@@ -445,7 +445,7 @@ namespace Ixvera.RR.Client
 		{
 			RunScheduled(activeSender, "SetEShredConfiguration IpcServerSessionStubRsi", () =>
 			                                                                             	{
-			                                                                             		client.
+			                                                                             		client?.
 			                                                                             			SetEShredConfiguration(config);
 			                                                                             	});
 		}
@@ -489,7 +489,7 @@ namespace Ixvera.RR.Client
 		/// <summary>
 		/// The client is set to null on the listener thread, while commands run on the sender
 		/// thread, so the ordering between unregistering and commands already queued is not
-		/// guaranteed.
+		/// guaranteed; a command that finds the client null is dropped.
 		/// </summary>
 		public void UnregisterClient()
 		{
@@ -570,7 +570,7 @@ namespace Ixvera.RR.Client
 			RunScheduled(activeSender, "Execute setBlackpointCompensation",
 			             () =>
 			             	{
-			             		client.SetBlackpointCompensation(bpc);
+			             		client?.SetBlackpointCompensation(bpc);
 			             	});
 		}
 
@@ -579,7 +579,7 @@ namespace Ixvera.RR.Client
 			RunScheduled(activeSender, "Execute AbortCurrentProcessing",
 			             () =>
 			             	{
-			             		client.AbortCurrentProcessing();
+			             		client?.AbortCurrentProcessing();
 			             	});
 		}
 
@@ -590,7 +590,7 @@ namespace Ixvera.RR.Client
 			RunScheduled(activeSender, "Execure ReleaseBitmap, frame id[" + frameId + "] bitmap id[" + bitmapId + "] rip unit id[" + ripUnitId + "]",
 			             () =>
 			             	{
-			             		client.ReleaseBitmap(frameId, bitmapId, ripUnitId);
+			             		client?.ReleaseBitmap(frameId, bitmapId, ripUnitId);
 			             	});
 		}
 	}
@@ -653,14 +653,14 @@ namespace Ixvera.RR.Client
 
 		/// <summary>
 		/// Configuration is pushed to the client on the sender queue and is not waited on. Once the
-		/// client has been unregistered, this action can run against a null client.
+		/// client has been unregistered, the configuration is dropped.
 		/// </summary>
 		public void SetConfigInfo(ConfigInfo configInfo)
 		{
 			RunScheduled(activeSender, "Execute SetConfigInfo",
 			             () =>
 			             	{
-			             		client.SetConfigInfo(configInfo);
+			             		client?.SetConfigInfo(configInfo);
 			             	});
 		}
 	}
