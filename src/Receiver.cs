@@ -90,26 +90,31 @@ namespace Ixvera.RR.Client
                 // throws DivideByZeroException inside the scheduled action, and a WaitTimeMs above
                 // 30000 gives a budget of zero.
                 _mMaxRetries = _mMaxRetryTime / _mSettings.WaitTimeMs;
+                _mRetries = 0;
 
                 // The first check runs at once on the active object. The timer is created only
                 // when this check fails, so a data IP that is already known never starts a timer.
                 var connectionConfirmed = CheckDataPathIpAndConfirmRegisterIfPossible();
                 if (connectionConfirmed == false)
                 {
+                    // A timer left by an earlier EnterPri2Connect is ended first.
+                    _mRetryTimer?.Dispose();
                     // AutoReset keeps the timer firing every WaitTimeMs until a check stops it,
                     // either on success or when the retry budget runs out.
                     _mRetryTimer = new Timer(_mSettings.WaitTimeMs) {AutoReset = true};
-                    // This handler runs on a thread-pool thread from System.Timers.Timer, not on
-                    // the active object. The settings reload and the check therefore run next to
-                    // the scheduled command handlers.
-                    _mRetryTimer.Elapsed += (source, e) =>
+                    // System.Timers.Timer raises this on a thread-pool thread, so each tick is
+                    // scheduled on the active object, in order with the command handlers. A tick
+                    // queued before its timer was stopped is dropped.
+                    _mRetryTimer.Elapsed += (source, e) => activeListener.Schedule(() =>
                     {
+                        if (!((Timer)source).Enabled)
+                            return;
                         Dus.Trace2("Retry to get data path IP address");
                         // The settings are reloaded before each retry so that a data IP assigned
                         // since the last tick is seen by the check.
                         _mSettings.ReloadCosSettings();
                         CheckDataPathIpAndConfirmRegisterIfPossible();
-                    };
+                    });
                     _mRetryTimer.Start();
                 }
             });
