@@ -130,7 +130,7 @@ namespace Ixvera.RR.Client {
 					TbsiConnector.RegisterServer(_mIpcServerStubTbsi);
 					Dus.Trace2("TBSI Server registered");
 
-					DistributedRipConnector.RegisterServer((IDistributedRip) _mIpcServerStubDripi);
+					DistributedRipConnector.RegisterServer(_mIpcServerStubDripi);
 					Dus.Trace2("DRIPI Server registered");
 
 					BamiServerConnector.RegisterServer(_mIpcServerStubBami);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;	
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
@@ -25,8 +24,8 @@ namespace Ixvera.RR.Client {
 		public void SetSecuritySettings(SecuritySettings settings) {
 			Dus.Trace2($"Security setings. Timezone:{settings.TimeZone} SolidyEnabled:{settings.EnableSolidify}");
 
-			this.SetIxveraAdminPassword(this.DecryptPassword(settings.PublicKeyServer.ToArray(), settings.Iv.ToArray(),
-				settings.EncryptedPassword.ToArray()));
+			this.SetIxveraAdminPassword(this.DecryptPassword(settings.PublicKeyServer, settings.Iv,
+				settings.EncryptedPassword));
 			
 			this.mSession.GetDateTimeSettings().SetTimeZone(settings.TimeZone);
 			Dus.Trace2($"Security setings Solidified opaque!!!");
