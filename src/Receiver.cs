@@ -429,9 +429,6 @@ namespace Ixvera.RR.Client
             var dlL = new Dripi.Limits();
             dlL.MaxMem = gp.DlLimits.MaxMem;
             dlL.MaxDisk = gp.DlLimits.MaxDisk;
-            // MaxDisk is assigned again from the same source, so the value sent does not change.
-            var lp = gp.DlLimits.MaxDisk;
-            dlL.MaxDisk = lp;
             global.DlLimits = dlL;
              
             var cacheL = new Dripi.Limits();
@@ -835,11 +832,6 @@ namespace Ixvera.RR.Client
                     trappingParams.ImageToImageTrapping =
                         ob.PdfPage.RenderParams.TrapRegion.TrappingParams.ImageToImageTrapping;
                     trappingParams.ImageMaskTrapping = ob.PdfPage.RenderParams.TrapRegion.TrappingParams.ImageMaskTrapping;
-                    // TrapWidth is assigned again from the same source, so the value does not
-                    // change.
-                    trappingParams.TrapWidth = ob.PdfPage.RenderParams.TrapRegion.TrappingParams.TrapWidth;
-                
-                    trappingParams.TrapWidth = ob.PdfPage.RenderParams.TrapRegion.TrappingParams.TrapWidth;
 
                     var trapBox = new Dripi.TrapRegion();
                     trapBox.TrappingParams = trappingParams;
