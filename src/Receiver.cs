@@ -742,7 +742,7 @@ namespace Ixvera.RR.Client
             List<Dripi.PlacedObject> dobjects = new List<Dripi.PlacedObject>();
             foreach (PlacedObject ob in objects)
             {
-                var object_ = new Dripi.PlacedObject();
+                var dobject = new Dripi.PlacedObject();
 
                 if (ob.__isset.PdfPage == true)
                 {
@@ -847,27 +847,27 @@ namespace Ixvera.RR.Client
                     trapRegionBox.Max = trapMaxPoint;
                     trapBox.Trapzone = trapRegionBox;
 
-                    var renderParams1 = new Dripi.PageRenderParams();
-                    renderParams1.TrapregionParams = trapBox;
+                    var pageRenderParams = new Dripi.PageRenderParams();
+                    pageRenderParams.TrapregionParams = trapBox;
 
                     switch (ob.PdfPage.RenderParams.StrokeAdjust)
                     {
                         case Ixvera.RR.ThriftInterface.Generated.StrokeAdjust.OFF:
-                            renderParams1.StrokeAdjust = Dripi.StrokeAdjust.OFF;
+                            pageRenderParams.StrokeAdjust = Dripi.StrokeAdjust.OFF;
                             break;
                         case Ixvera.RR.ThriftInterface.Generated.StrokeAdjust.AA:
-                            renderParams1.StrokeAdjust = Dripi.StrokeAdjust.AA;
+                            pageRenderParams.StrokeAdjust = Dripi.StrokeAdjust.AA;
                             break;
                         case Ixvera.RR.ThriftInterface.Generated.StrokeAdjust.ON:
-                            renderParams1.StrokeAdjust = Dripi.StrokeAdjust.ON;
+                            pageRenderParams.StrokeAdjust = Dripi.StrokeAdjust.ON;
                             break;
                         default:
                             Dus.Fatal("Unknown StrokeAdjust");
                             break;
                     }
                     
-                    renderParams1.MinLinewidth = ob.PdfPage.RenderParams.MinLinewidth;
-                    pdfPage.RenderParams = renderParams1;
+                    pageRenderParams.MinLinewidth = ob.PdfPage.RenderParams.MinLinewidth;
+                    pdfPage.RenderParams = pageRenderParams;
 
                     var pageColorParams = new PageColorParams();
 
@@ -1035,11 +1035,11 @@ namespace Ixvera.RR.Client
                     var spotMap = new List<Dripi.SpotMapEntry>();
                     foreach (var entry in ob.PdfPage.ColorParams.SpotMap)
                     {
-                        var spotMapEnry = new Dripi.SpotMapEntry();
-                        spotMapEnry.Name = entry.Name;
-                        spotMapEnry.Spot = entry.Spot;
+                        var spotMapEntry = new Dripi.SpotMapEntry();
+                        spotMapEntry.Name = entry.Name;
+                        spotMapEntry.Spot = entry.Spot;
                         
-                        spotMap.Add(spotMapEnry);
+                        spotMap.Add(spotMapEntry);
                     }
                     
                     pageColorParams.SpotMap = spotMap;
@@ -1068,16 +1068,16 @@ namespace Ixvera.RR.Client
                     
                     pdfPage.ColorParams = pageColorParams;
 
-                    object_.PdfPage = pdfPage;
+                    dobject.PdfPage = pdfPage;
                 }
 
                 if (ob.__isset.InfoBar == true)
                 {
                     var infoBar = new Dripi.InfoBarParams();
-                    var size1 = new Dripi.PairXY();
-                    size1.X = ob.InfoBar.Size.X;
-                    size1.Y = ob.InfoBar.Size.Y;
-                    infoBar.Size = size1;
+                    var infoBarSize = new Dripi.PairXY();
+                    infoBarSize.X = ob.InfoBar.Size.X;
+                    infoBarSize.Y = ob.InfoBar.Size.Y;
+                    infoBar.Size = infoBarSize;
                     var fields = new List<string>();
                     foreach (string s in ob.InfoBar.Fields)
                     {
@@ -1086,7 +1086,7 @@ namespace Ixvera.RR.Client
 
                     infoBar.Fields = fields;
 
-                    object_.InfoBar = infoBar;
+                    dobject.InfoBar = infoBar;
                 }
 
                 if (ob.__isset.Text == true)
@@ -1134,7 +1134,7 @@ namespace Ixvera.RR.Client
                     text.Font = ob.Text.FontName;
                     text.FontSize = ob.Text.FontSize;
 
-                    object_.Text = text;
+                    dobject.Text = text;
                 }
 
                 if (ob.__isset.Path == true)
@@ -1213,7 +1213,7 @@ namespace Ixvera.RR.Client
                         path.FillColor = fillCol;
                     }
 
-                    object_.Path = path;
+                    dobject.Path = path;
                 }
 
                 // The transformation is copied for every object, so each PlacedObject must carry a
@@ -1226,8 +1226,8 @@ namespace Ixvera.RR.Client
                 transformation.Tx = ob.Ctm.Tx;
                 transformation.Ty = ob.Ctm.Ty;
 
-                object_.Ctm = transformation;
-                dobjects.Add(object_);
+                dobject.Ctm = transformation;
+                dobjects.Add(dobject);
             }
 
             activeListener.Schedule(() =>
